@@ -124,7 +124,8 @@ public class Limit : MonoBehaviour
           }
           this.i = true;
         }
-        else
+        // Past 596 the flag stays set, so the overrun below costs its 100 only once.
+        else if(now <= 596)
         {
          this.i = false;
         }
