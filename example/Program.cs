@@ -85,8 +85,7 @@ public static class Game
         {
             foreach (var token in line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
             {
-                var button = Object.FindObjectsOfType<Start>().FirstOrDefault();
-                if (token == "click" && button != null)
+                if (token == "click" && Object.FindObjectsOfType<Start>().FirstOrDefault() is Start button)
                 {
                     button.OnClickStartButton();
                     Engine.Step();

@@ -107,9 +107,8 @@ namespace UnityEngine.SceneManagement
 
         internal static void Load()
         {
-            foreach (var behaviour in Object.FindObjectsOfType<Behaviour>())
-                Engine.Call(behaviour, "OnDestroy");
-            Engine.objects.Clear();
+            while (Engine.objects.Count > 0)
+                Engine.Remove(Engine.objects[0]);
             Engine.destroyed.Clear();
             Engine.coroutines.Clear();
             Engine.invokes.Clear();
