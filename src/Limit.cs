@@ -34,6 +34,8 @@ public class Limit : MonoBehaviour
 
     //スピード超過したかどうか
     public bool i;
+    // Whether the overrun past 596 has been deducted.
+    public bool over;
 
     //ゲームスタート
     void Start()
@@ -124,8 +126,7 @@ public class Limit : MonoBehaviour
           }
           this.i = true;
         }
-        // Past 596 the flag stays set, so the overrun below costs its 100 only once.
-        else if(now <= 596)
+        else
         {
          this.i = false;
         }
@@ -139,12 +140,11 @@ public class Limit : MonoBehaviour
         }else if(now > 596)
         {
           //スコアから大幅に減点→0に
-          if(!this.i) {
-            // Overrunning past 596 costs 100 unless the speeding flag is already set, so an
-            // overrun while speeding loses only the earlier 10.
+          // Costs 100 once, whether or not the train was speeding.
+          if(!this.over) {
             score -= 100f;
             now_score.text = score.ToString();
-            this.i = true;
+            this.over = true;
           }
           Invoke("OverDelayMethod",2.5f);
         }

@@ -18,6 +18,8 @@ public class TrainControl : MonoBehaviour
     //速度
     public double speeds; 
     public double speed_true;
+    // Set while a Speed_Cnt step is waiting to write its speed back.
+    bool stepping;
     
     public CinemachineDollyCart DollyCart;
 
@@ -61,7 +63,10 @@ public class TrainControl : MonoBehaviour
         }
 
         //変数の値をCoroutineに送る
-        StartCoroutine(Speed_Cnt(speeds,master_c,brake_c));
+        if (!stepping){
+            stepping = true;
+            StartCoroutine(Speed_Cnt(speeds,master_c,brake_c));
+        }
         
         //値を元に針を回転させる 
         Hari.transform.rotation = Quaternion.Euler(0, 0, (float)(-1.641 * speeds));
@@ -71,8 +76,8 @@ public class TrainControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Each call applies one step to the speed passed in and writes it back after its wait; one
-    /// starts every frame, so several run at once.
+    /// Each call applies one step to the speed passed in and writes it back after its wait; the
+    /// next starts only then, so no step overwrites another.
     /// </summary>
     public IEnumerator Speed_Cnt(double speed, float master_c, float brake_c)
     {
@@ -115,8 +120,7 @@ public class TrainControl : MonoBehaviour
             yield return new WaitForSeconds(0.05f);
           }else if (speed < 60){
             speed = speed+0.16;
-            // This band waits a full second where the others wait 0.05.
-            yield return new WaitForSeconds(1.00f); 
+            yield return new WaitForSeconds(0.05f); 
           }
         }
 
@@ -136,9 +140,7 @@ public class TrainControl : MonoBehaviour
           if (speed < 55) {
             speed = speed+0.29;
             yield return new WaitForSeconds(0.05f);
-          }
-          // Runs right after the first step as well, so below 55 a single call adds 0.47.
-          if (speed < 100) {
+          }else if (speed < 100) {
             speed = speed+0.18;
             yield return new WaitForSeconds(0.05f);
           }else if (speed < 110){
@@ -225,6 +227,7 @@ public class TrainControl : MonoBehaviour
 
         //最後に変数に戻す
         speeds = (float)speed;
+        stepping = false;
 
         //本来の速度では早すぎるのでゆっくりにする
         speed_true = (float)(speed) * 0.3;

@@ -62,7 +62,14 @@ public class GameTests
         Press(KeyCode.Period);
         Assert.Equal("0", Text("Master"));
         Assert.Equal("1", Text("Brake"));
-        Engine.Run(1);
+        Engine.Run(0.5);
+        var train = Find<TrainControl>();
+        for (var i = 0; i < 60; i++)
+        {
+            var last = train.speeds;
+            Engine.Step();
+            Assert.True(train.speeds <= last);
+        }
         Assert.True(Speed() < speed);
         Press(KeyCode.Period, 8);
         Assert.Equal("8", Text("Brake"));
@@ -128,6 +135,13 @@ public class GameTests
         Engine.Run(0.2);
         Assert.Equal("OverFinish", SceneManager.activeScene);
         Assert.Equal(0, Limit.score);
+
+        Load("SampleScene");
+        Find<CinemachineDollyCart>().m_Position = 595.5f;
+        Press(KeyCode.Z, 5);
+        Engine.Run(4);
+        Assert.Equal("OverFinish", SceneManager.activeScene);
+        Assert.Equal(-10, Limit.score);
     }
 
     [Fact]
