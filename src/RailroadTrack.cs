@@ -121,19 +121,19 @@ public class RailroadTrack : MonoBehaviour {
 		var worldToLocalMatrix = transform.worldToLocalMatrix;
 		for(int i = 0; i <= subdivideCount; i++) {
 			var distance = i * interval;
-			var innerUpperVertex = new Vector3(-trackGauge / 2, trackVerticalOffset, 0);
-			var innerLowerVertex = innerUpperVertex + new Vector3(0, trackHeight, 0);
-			var outerLowerVertex = innerLowerVertex + new Vector3(-trackWidth, 0, 0);
+			var innerLowerVertex = new Vector3(-trackGauge / 2, trackVerticalOffset, 0);
+			var innerUpperVertex = innerLowerVertex + new Vector3(0, trackHeight, 0);
 			var outerUpperVertex = innerUpperVertex + new Vector3(-trackWidth, 0, 0);
-			var innerUpperVertex2 = innerUpperVertex;
+			var outerLowerVertex = innerLowerVertex + new Vector3(-trackWidth, 0, 0);
 			var innerLowerVertex2 = innerLowerVertex;
-			var outerLowerVertex2 = outerLowerVertex;
+			var innerUpperVertex2 = innerUpperVertex;
 			var outerUpperVertex2 = outerUpperVertex;
+			var outerLowerVertex2 = outerLowerVertex;
 			var offset = trackGauge + trackWidth;
-			innerUpperVertex2.x += offset;
 			innerLowerVertex2.x += offset;
-			outerLowerVertex2.x += offset;
+			innerUpperVertex2.x += offset;
 			outerUpperVertex2.x += offset;
+			outerLowerVertex2.x += offset;
 			// Each ring's cross-section is placed at the path point in world space, then brought
 			// into this object's local space.
 			var modelToLocalMatrix = worldToLocalMatrix * Matrix4x4.TRS(
@@ -141,40 +141,40 @@ public class RailroadTrack : MonoBehaviour {
                                         path.EvaluateOrientationAtUnit(distance, CinemachinePathBase.PositionUnits.Distance),
                                         Vector3.one
                                     );
-			innerUpperVertex = modelToLocalMatrix.MultiplyPoint3x4(innerUpperVertex);
 			innerLowerVertex = modelToLocalMatrix.MultiplyPoint3x4(innerLowerVertex);
-			outerLowerVertex = modelToLocalMatrix.MultiplyPoint3x4(outerLowerVertex);
+			innerUpperVertex = modelToLocalMatrix.MultiplyPoint3x4(innerUpperVertex);
 			outerUpperVertex = modelToLocalMatrix.MultiplyPoint3x4(outerUpperVertex);
-			innerUpperVertex2 = modelToLocalMatrix.MultiplyPoint3x4(innerUpperVertex2);
+			outerLowerVertex = modelToLocalMatrix.MultiplyPoint3x4(outerLowerVertex);
 			innerLowerVertex2 = modelToLocalMatrix.MultiplyPoint3x4(innerLowerVertex2);
-			outerLowerVertex2 = modelToLocalMatrix.MultiplyPoint3x4(outerLowerVertex2);
+			innerUpperVertex2 = modelToLocalMatrix.MultiplyPoint3x4(innerUpperVertex2);
 			outerUpperVertex2 = modelToLocalMatrix.MultiplyPoint3x4(outerUpperVertex2);
+			outerLowerVertex2 = modelToLocalMatrix.MultiplyPoint3x4(outerLowerVertex2);
 			// Each corner is added twice so adjacent faces get separate normals and sharp edges;
 			// there are 16 vertices per ring, 8 per rail.
+			Vertices.Add(innerLowerVertex);
 			Vertices.Add(innerUpperVertex);
-			Vertices.Add(innerLowerVertex);
-			Vertices.Add(innerLowerVertex);
-			Vertices.Add(outerLowerVertex);
-			Vertices.Add(outerLowerVertex);
+			Vertices.Add(innerUpperVertex);
 			Vertices.Add(outerUpperVertex);
 			Vertices.Add(outerUpperVertex);
-			Vertices.Add(innerUpperVertex);
+			Vertices.Add(outerLowerVertex);
+			Vertices.Add(outerLowerVertex);
+			Vertices.Add(innerLowerVertex);
+			Vertices.Add(innerLowerVertex2);
 			Vertices.Add(innerUpperVertex2);
-			Vertices.Add(innerLowerVertex2);
-			Vertices.Add(innerLowerVertex2);
-			Vertices.Add(outerLowerVertex2);
-			Vertices.Add(outerLowerVertex2);
+			Vertices.Add(innerUpperVertex2);
 			Vertices.Add(outerUpperVertex2);
 			Vertices.Add(outerUpperVertex2);
-			Vertices.Add(innerUpperVertex2);
+			Vertices.Add(outerLowerVertex2);
+			Vertices.Add(outerLowerVertex2);
+			Vertices.Add(innerLowerVertex2);
 			float normalizedDistance = distance / pathLength;
 			for(int j = 0; j < 2; j++)
 				for(int k = 0; k < 4; k++) {
 					// The 8 faces split U into 0.125-wide strips, and V runs from 0 to 1 along the
 					// path.
-					float longitudinalUv = j * 0.5f - k * 0.125f + 0.5f;
-					Uvs.Add(new Vector2(longitudinalUv, normalizedDistance));
-					Uvs.Add(new Vector2(longitudinalUv - 0.125f, normalizedDistance));
+					float lateralUv = j * 0.5f - k * 0.125f + 0.5f;
+					Uvs.Add(new Vector2(lateralUv, normalizedDistance));
+					Uvs.Add(new Vector2(lateralUv - 0.125f, normalizedDistance));
 				}
 		}
 		// Open paths get copies of the first and last ring's corners for end caps, so the caps do
@@ -256,11 +256,11 @@ public class RailroadTrack : MonoBehaviour {
         // 设置每个线枕的位置和旋转
         for(int i = 0; i < tieCount; i++) {
             // 计算线枕的沿线位置
-            float staticRailDistance = i * tieInterval;
+            float tieDistance = i * tieInterval;
             // 设置每个线枕的位置和旋转
             transform.GetChild(i).SetPositionAndRotation(
-                path.EvaluatePositionAtUnit(staticRailDistance, CinemachinePathBase.PositionUnits.Distance),
-                path.EvaluateOrientationAtUnit(staticRailDistance, CinemachinePathBase.PositionUnits.Distance)
+                path.EvaluatePositionAtUnit(tieDistance, CinemachinePathBase.PositionUnits.Distance),
+                path.EvaluateOrientationAtUnit(tieDistance, CinemachinePathBase.PositionUnits.Distance)
             );
         }
 	}
