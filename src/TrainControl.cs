@@ -152,7 +152,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融1
+        //ブレーキ1
         if(brake_c == 1){
           // A brake step can push the speed below zero; nothing here clamps it.
           if (0.05 <= speed){
@@ -161,7 +161,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融2
+        //ブレーキ2
         if(brake_c == 2){
           if (0.05 <= speed) {
             speed = speed-0.80;
@@ -169,7 +169,7 @@ public class TrainControl : MonoBehaviour
           } 
         }
 
-        //ブレーキ稆ｼ融3
+        //ブレーキ3
         if(brake_c == 3){
           if (0.05 <= speed){
             speed -= 0.96;
@@ -177,7 +177,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融4
+        //ブレーキ4
         if(brake_c == 4){
           if (0.05 <= speed){
             speed -= 1.20;
@@ -185,7 +185,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融5
+        //ブレーキ5
         if(brake_c == 5){
           if (0.05 <= speed) {
             speed -= 1.44;
@@ -193,7 +193,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融6
+        //ブレーキ6
         if(brake_c == 6){
           if (0.05 <= speed) {
             speed -= 1.68;
@@ -201,7 +201,7 @@ public class TrainControl : MonoBehaviour
           } 
         }
         
-        //ブレーキ稆ｼ融7
+        //ブレーキ7
         if(brake_c == 7){
           if (0.05 <= speed) {
             speed -= 0.96;
@@ -209,7 +209,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融8
+        //ブレーキ8
         if(brake_c == 8){
           if (0.05 <= speed) {
             speed -= 1.12;
@@ -217,7 +217,7 @@ public class TrainControl : MonoBehaviour
           }
         }
 
-        //ブレーキ稆ｼ融9
+        //ブレーキ9
         if(brake_c == 9){
           if (0.05 <= speed) {
             speed -= 0.72;
