@@ -13,8 +13,8 @@ public class RunningSound : MonoBehaviour
     private float moveHorizontal;
     private float moveVertical;
     /// <summary>
-    /// Linear remap of mainValue from the input range to the output range; the defaults divide by
-    /// zero if both input bounds are equal.
+    /// Linear remap of mainValue from the input range to the output range; it divides by zero if
+    /// both input bounds are equal.
     /// </summary>
     float mapValue(float mainValue = 0, float inValueMin = 0.2f, float inValueMax = 20.0f, float outValueMin = 0.2f, float outValueMax = 20.0f)
     {
@@ -36,7 +36,6 @@ public class RunningSound : MonoBehaviour
     void FixedUpdate()
     {
 
-        var rigidbody = GetComponent<Rigidbody>();
         var velocity = GetComponent<Rigidbody>().velocity.magnitude;
         // With equal input and output ranges the pitch equals the velocity magnitude.
         var pitch = mapValue(velocity, 0, 200, 0, 200);
